@@ -1,0 +1,23 @@
+using System;
+
+
+namespace keymanagerV2win
+{
+    /// <summary>
+    /// ステータスKeyname
+    /// </summary>
+    static class State
+    {
+        public const String Ready = "ready";
+        public const String Requested = "requested";
+        public const String Approved = "approved";
+        public const String Dropped = "dropped";
+        public const String Rejected = "rejected";
+        /// <summary>
+        /// The member name differs from its text; the stored status text is "failure".
+        /// </summary>
+        public const String Falure = "failure";
+
+        public const String invitation = "invitation";
+    }
+}

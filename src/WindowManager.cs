@@ -1,0 +1,23 @@
+using System.Linq;
+using System.Windows;
+
+namespace keymanagerV2win
+{
+	public static class WindowManager
+	{
+		public static void ShowOrActivate<ConfigWindow>() where ConfigWindow : Window, new()
+		{
+			// Check if the window is already open
+			var window = Application.Current.Windows.OfType<ConfigWindow>().FirstOrDefault();
+			if (window == null) // The window is not open
+			{
+				window = new ConfigWindow();
+				window.Show();
+			}
+			else // The window is already open
+			{
+				window.Activate();
+			}
+		}
+	}
+}
