@@ -306,6 +306,24 @@ namespace keymanagerV2win
         }
 
         /// <summary>
+        /// Save the notification settings as the defaults for new certificates
+        /// </summary>
+        private void SetSettingNotifyValue()
+        {
+            // The constructor fills the controls with the saved values; nothing is saved then.
+            if (_isInit)
+            {
+                return;
+            }
+            var checkBoxExpire = this.FindName("NotificationCheckBox") as System.Windows.Controls.CheckBox;
+            var checkBoxWillExpire = this.FindName("WillNotificationCheckBox") as System.Windows.Controls.CheckBox;
+            var textBoxWillExpireDay = this.FindName("NotificationBeforeDayTextBox") as System.Windows.Controls.TextBox;
+            bool isWillExpire = checkBoxWillExpire.IsChecked == true;
+            setSettingNotifyDefaultValue(checkBoxExpire.IsChecked == true, isWillExpire, Int64.Parse(textBoxWillExpireDay.Text));
+            SetWillExpiredSettingEnable(isWillExpire);
+        }
+
+        /// <summary>
         /// Get the MAC Address
         /// </summary>
         private MacAddressInfo GetMacAddress()
@@ -547,6 +565,18 @@ namespace keymanagerV2win
                 Logger.AddButtonClickLog(_displayPageName, keymanagerV2win.Properties.Resources.logbtnconfigWillExpiredNotification);
             }
             SetSettingNotifyValue();
+        }
+
+        /// <summary>
+        /// Method of handling proxy checkbox click
+        /// </summary>
+        /// <param name="sender">Event generation source</param>
+        /// <param name="e">Event arguments</param>
+        private void OnProxyUseCheck(object sender, System.Windows.RoutedEventArgs e)
+        {
+            System.Windows.Controls.CheckBox checkBox = sender as System.Windows.Controls.CheckBox;
+            Logger.AddButtonClickLog(_displayPageName, checkBox.Content as string);
+            setNotUseProxyServerFlag(checkBox.IsChecked == true);
         }
 
         /// <summary>

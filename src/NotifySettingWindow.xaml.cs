@@ -99,6 +99,29 @@ namespace keymanagerV2win
             }
         }
 
+        private void OnNotifyClicked(object sender, RoutedEventArgs e)
+        {
+            CheckBox WNC = (CheckBox)FindName("WillNotificationCheckBox");
+            SetWillExpiredSettingEnable(WNC.IsChecked == true);
+        }
+
+        private void OnOKButton(object sender, RoutedEventArgs e)
+        {
+            CheckBox NC = (CheckBox)FindName("NotificationCheckBox");
+            CheckBox WNC = (CheckBox)FindName("WillNotificationCheckBox");
+            TextBox inputTextBox = (TextBox)FindName("NotificationBeforeDayTextBox");
+            bool isNotification = NC.IsChecked == true;
+            bool isWillNotification = WNC.IsChecked == true;
+            int notifyDays = int.Parse(inputTextBox.Text);
+
+            // Saved only when a value differs from the certificate's own.
+            if (isChangedNotifySetting(isNotification, isWillNotification, notifyDays))
+            {
+                setSettingNotifyValue(_Certificate.ID, isNotification, isWillNotification, notifyDays);
+            }
+            Close();
+        }
+
         private void OnDayUp(object sender, RoutedEventArgs e)
         {
 

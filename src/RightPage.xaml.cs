@@ -14,7 +14,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Threading;
 using Rsc = keymanagerV2win.Properties.Resources;
 using MsgBox = System.Windows.MessageBox;
-using Butext = keymanagerV2win.myButtonExtentions;
+using Butext = myButtonExtentions;
 
 namespace keymanagerV2win
 {
