@@ -293,6 +293,31 @@ static Record *find(Table &table, size_t field, const std::string &value)
     return nullptr;
 }
 
+// The JSON of a record of certificates or requests (the ID is field 0 of both), or "" when absent.
+static std::string recordByIndex(const char *file, size_t fields, std::string (*toJson)(const Record &), uint32_t index)
+{
+    Table table = load(file, fields);
+    return index < table.size() ? toJson(table[index]) : "";
+}
+
+static std::string recordByID(const char *file, size_t fields, std::string (*toJson)(const Record &), const char *id)
+{
+    Table table = load(file, fields);
+    Record *rec = find(table, 0, str(id));
+    return rec ? toJson(*rec) : "";
+}
+
+// The length a get...Length call reports for that JSON: 0 for none, else the text and its terminator.
+static int64_t roomFor(const std::string &json)
+{
+    return json.empty() ? 0 : (int64_t)json.size() + 1;
+}
+
+static void putJson(char *buffer, const std::string &json)
+{
+    put(buffer, json.size() + 1, json);
+}
+
 static Record *findAccount(Table &accounts, const std::string &host, const std::string &user)
 {
     for (Record &a : accounts)
@@ -595,41 +620,24 @@ EXPORT int64_t getCertificateInfoCount()
     return (int64_t)load("certificates", C_FIELDS).size();
 }
 
-static std::string certificateByIndex(uint32_t index)
-{
-    Table certificates = load("certificates", C_FIELDS);
-    return index < certificates.size() ? certificateJson(certificates[index]) : "";
-}
-
 EXPORT int64_t getCertificateInfoLength_byIndex(uint32_t tl_index)
 {
-    std::string json = certificateByIndex(tl_index);
-    return json.empty() ? 0 : (int64_t)json.size() + 1;
+    return roomFor(recordByIndex("certificates", C_FIELDS, certificateJson, tl_index));
 }
 
 EXPORT void getCertificateInfo_byIndex(uint32_t tl_index, char *tc_pszCertificateInfo)
 {
-    std::string json = certificateByIndex(tl_index);
-    put(tc_pszCertificateInfo, json.size() + 1, json);
-}
-
-static std::string certificateByID(const char *id)
-{
-    Table certificates = load("certificates", C_FIELDS);
-    Record *c = find(certificates, C_ID, str(id));
-    return c ? certificateJson(*c) : "";
+    putJson(tc_pszCertificateInfo, recordByIndex("certificates", C_FIELDS, certificateJson, tl_index));
 }
 
 EXPORT int64_t getCertificateInfoLength(const char *tc_pszCertificateID)
 {
-    std::string json = certificateByID(tc_pszCertificateID);
-    return json.empty() ? 0 : (int64_t)json.size() + 1;
+    return roomFor(recordByID("certificates", C_FIELDS, certificateJson, tc_pszCertificateID));
 }
 
 EXPORT void getCertificateInfo(const char *tc_pszCertificateID, char *tc_pszCertificateInfo)
 {
-    std::string json = certificateByID(tc_pszCertificateID);
-    put(tc_pszCertificateInfo, json.size() + 1, json);
+    putJson(tc_pszCertificateInfo, recordByID("certificates", C_FIELDS, certificateJson, tc_pszCertificateID));
 }
 
 EXPORT void getCertificateDetail(const char *tc_pszCertificateID, const char *tc_pszStore, char *tc_pszCertificateDetail)
@@ -689,41 +697,24 @@ EXPORT int64_t getRequestInfoCount()
     return (int64_t)load("requests", R_FIELDS).size();
 }
 
-static std::string requestByIndex(uint32_t index)
-{
-    Table requests = load("requests", R_FIELDS);
-    return index < requests.size() ? requestJson(requests[index]) : "";
-}
-
 EXPORT int64_t getRequestInfoLength_byIndex(uint32_t tl_index)
 {
-    std::string json = requestByIndex(tl_index);
-    return json.empty() ? 0 : (int64_t)json.size() + 1;
+    return roomFor(recordByIndex("requests", R_FIELDS, requestJson, tl_index));
 }
 
 EXPORT void getRequestInfo_byIndex(uint32_t tl_index, char *tc_pszRequestInfo)
 {
-    std::string json = requestByIndex(tl_index);
-    put(tc_pszRequestInfo, json.size() + 1, json);
-}
-
-static std::string requestByID(const char *id)
-{
-    Table requests = load("requests", R_FIELDS);
-    Record *r = find(requests, R_ID, str(id));
-    return r ? requestJson(*r) : "";
+    putJson(tc_pszRequestInfo, recordByIndex("requests", R_FIELDS, requestJson, tl_index));
 }
 
 EXPORT int64_t getRequestInfoLength(const char *tc_pszRequestID)
 {
-    std::string json = requestByID(tc_pszRequestID);
-    return json.empty() ? 0 : (int64_t)json.size() + 1;
+    return roomFor(recordByID("requests", R_FIELDS, requestJson, tc_pszRequestID));
 }
 
 EXPORT void getRequestInfo(const char *tc_pszRequestID, char *tc_pszRequestInfo)
 {
-    std::string json = requestByID(tc_pszRequestID);
-    put(tc_pszRequestInfo, json.size() + 1, json);
+    putJson(tc_pszRequestInfo, recordByID("requests", R_FIELDS, requestJson, tc_pszRequestID));
 }
 
 EXPORT void getRequestInfo_matched(const char *tc_pszHost, const char *tc_pszUsername, int tl_fUseLocalMachineStore, char *tc_pszRequestInfo)

@@ -11,6 +11,16 @@ namespace keymanagerV2win
     /// </summary>
     public class ApplicationTests : StandInTest
     {
+        /// <summary>
+        /// Makes a pending request of dan's and returns its ID.
+        /// </summary>
+        async Task<string> PendingRequestAsync()
+        {
+            Write("accounts", Account("ca.test:443", "dan", "pw", "application", "pending"));
+            await ApplyAsync("ca.test", 443, "dan", "pw", false);
+            return RequestManager.Instance().RequestItems()[0].Requestid;
+        }
+
         [Fact]
         public async Task NewApplicationInApplicationMode()
         {
@@ -91,9 +101,8 @@ namespace keymanagerV2win
         [Fact]
         public async Task StartOfUseNeedsAnApprovedRequest()
         {
-            Write("accounts", Account("ca.test:443", "bob", "pw", "application", "pending"));
-            await ApplyAsync("ca.test", 443, "bob", "pw", false);
-            RequestInfo request = RequestManager.Instance().GetRequestInfo("ca.test", "bob", false);
+            await PendingRequestAsync();
+            RequestInfo request = RequestManager.Instance().GetRequestInfo("ca.test", "dan", false);
 
             StringBuilder message = connection.GetStringLength(StringKey.errorMessage);
             Assert.False(await connection.StartProcedurePlusAsync(request, "pw", message));
@@ -123,9 +132,7 @@ namespace keymanagerV2win
         [Fact]
         public async Task ApprovalCheckFollowsTheDecision()
         {
-            Write("accounts", Account("ca.test:443", "dan", "pw", "application", "pending"));
-            await ApplyAsync("ca.test", 443, "dan", "pw", false);
-            string requestID = RequestManager.Instance().RequestItems()[0].Requestid;
+            string requestID = await PendingRequestAsync();
 
             StringBuilder message = connection.GetStringLength(StringKey.errorMessage);
             StringBuilder status = connection.GetStringLength(StringKey.logonInfo);
@@ -144,9 +151,7 @@ namespace keymanagerV2win
         [Fact]
         public async Task WithdrawAndDelete()
         {
-            Write("accounts", Account("ca.test:443", "dan", "pw", "application", "pending"));
-            await ApplyAsync("ca.test", 443, "dan", "pw", false);
-            string requestID = RequestManager.Instance().RequestItems()[0].Requestid;
+            string requestID = await PendingRequestAsync();
 
             StringBuilder message = connection.GetStringLength(StringKey.errorMessage);
             StringBuilder status = connection.GetStringLength(StringKey.logonInfo);
