@@ -69,6 +69,11 @@ namespace keymanagerV2win
         protected readonly string Home;
         protected readonly Connection connection = new Connection();
 
+        /// <summary>
+        /// The logon JSON of the last LogonAsync.
+        /// </summary>
+        protected StringBuilder LogonInfo;
+
         protected StandInTest()
         {
             Home = Directory.CreateTempSubdirectory("keymanagerctrl-").FullName;
@@ -118,8 +123,6 @@ namespace keymanagerV2win
             Assert.True(await connection.StartUserPasswordConnectionAsync(host, port, userID, password, strage, LogonInfo, message), message.ToString());
             return Json<UserInfo>(LogonInfo);
         }
-
-        protected StringBuilder LogonInfo;
 
         /// <summary>
         /// Applies as OnConfirmNextPageButton does and returns the state text.
