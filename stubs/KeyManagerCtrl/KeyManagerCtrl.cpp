@@ -810,6 +810,14 @@ EXPORT int startApplyConnection(const char *tc_pszHost, uint32_t tl_nPort, const
     Record *account;
     if (!logon(accounts, account, host, str(tc_pszUserID), str(tc_pszPassword), tc_pszMessage)) return 0;
 
+    // A request still waiting for approval is left as it is.
+    for (const Record &r : load("requests", R_FIELDS)) {
+        if (r[R_HOST] == host && r[R_USER] == str(tc_pszUserID) && r[R_TYPE] == storeName(tl_fUseLocalMachineStore) && r[R_STATE] == "requested") {
+            put(tc_pszState, "state", "requested");
+            put(tc_pszMessage, "errorMessage", "The request " + r[R_ID] + " is still waiting for approval.");
+            return 0;
+        }
+    }
     std::string state = decided(*account);
     applyRequest(host, str(tc_pszUserID), storeName(tl_fUseLocalMachineStore), state, str(tc_pszMailAddress),
         str(tc_pszReason), str(tc_pszDeviceNote), str(tc_pszCertificateID));
@@ -859,15 +867,18 @@ EXPORT int startGetEPSapInfo(const char *tc_pszHost, uint32_t tl_nPort, char *tc
     return 1;
 }
 
-// Finds the request and checks the password of its account; on failure writes why.
-static bool requestLogon(Table &requests, Record *&request, Table &accounts, Record *&account, const std::string &id, const std::string &password, char *message)
+// Finds the request and checks the password of its account, but for a withdrawal on an invitation-mode
+// account, whose page asks for none; on failure writes why.
+static bool requestLogon(Table &requests, Record *&request, Table &accounts, Record *&account, const std::string &id, const std::string &password, char *message, bool drop = false)
 {
     request = find(requests, R_ID, id);
     if (!request) {
         put(message, "errorMessage", "The request " + id + " is not there.");
         return false;
     }
-    return logon(accounts, account, (*request)[R_HOST], (*request)[R_USER], password, message);
+    Record *owner = findAccount(accounts, (*request)[R_HOST], (*request)[R_USER]);
+    std::string checked = drop && owner && (*owner)[A_MODE] == "invitation" ? (*owner)[A_PASSWORD] : password;
+    return logon(accounts, account, (*request)[R_HOST], (*request)[R_USER], checked, message);
 }
 
 EXPORT int startConfirmApproval(const char *tc_pszRequestID, const char *tc_pszPassword, char *tc_pszStatus, char *tc_pszMessage)
@@ -877,7 +888,7 @@ EXPORT int startConfirmApproval(const char *tc_pszRequestID, const char *tc_pszP
     if (drop) id = id.substr(5);
     Table requests = load("requests", R_FIELDS), accounts = load("accounts", A_FIELDS);
     Record *request, *account;
-    if (!requestLogon(requests, request, accounts, account, id, str(tc_pszPassword), tc_pszMessage)) return 0;
+    if (!requestLogon(requests, request, accounts, account, id, str(tc_pszPassword), tc_pszMessage, drop)) return 0;
 
     if (!drop && (*request)[R_STATE] != "dropped") {
         std::string state = decided(*account);
@@ -887,7 +898,10 @@ EXPORT int startConfirmApproval(const char *tc_pszRequestID, const char *tc_pszP
             save("requests", requests);
         }
     }
-    put(tc_pszStatus, "logonInfo", userInfoJson(*account, (*request)[R_STATE], (*request)[R_USER], (*request)[R_TYPE]));
+    // The request's own device note, or the account's when it has none.
+    Record shown = *account;
+    if (!(*request)[R_NOTE].empty()) shown[A_NOTEVALUE] = (*request)[R_NOTE];
+    put(tc_pszStatus, "logonInfo", userInfoJson(shown, (*request)[R_STATE], (*request)[R_USER], (*request)[R_TYPE]));
     return 1;
 }
 
@@ -913,7 +927,7 @@ EXPORT int startWithDrawn(const char *tc_pszRequestID, const char *tc_pszPasswor
 {
     Table requests = load("requests", R_FIELDS), accounts = load("accounts", A_FIELDS);
     Record *request, *account;
-    if (!requestLogon(requests, request, accounts, account, str(tc_pszRequestID), str(tc_pszPassword), tc_pszMessage)) return 0;
+    if (!requestLogon(requests, request, accounts, account, str(tc_pszRequestID), str(tc_pszPassword), tc_pszMessage, true)) return 0;
     (*request)[R_STATE] = "dropped";
     (*request)[R_LASTUPDATE] = dateText(time(nullptr));
     save("requests", requests);
