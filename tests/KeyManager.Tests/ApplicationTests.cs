@@ -126,7 +126,13 @@ namespace keymanagerV2win
 
             Assert.True(await connection.StartAcceptInvitation(logonInfo, "INV-42", status, message));
             Assert.Equal("Asset tag", Json<AcceptInvitationInfo>(status).deviceNoteTitle);
-            Assert.Equal(State.Approved, Assert.Single(RequestManager.Instance().RequestItems()).State);
+            string requestID = Assert.Single(RequestManager.Instance().RequestItems()).Requestid;
+            Assert.Equal(State.Approved, RequestManager.Instance().GetRequestInfoInTheID(requestID).State);
+
+            // The page asks for no password to withdraw in invitation mode.
+            Assert.True(await connection.StartConfirmApprovalAsync("drop:" + requestID, "", status, message), message.ToString());
+            Assert.True(await connection.StartWithDrawnAsync(requestID, "", message), message.ToString());
+            Assert.Equal(State.Dropped, RequestManager.Instance().GetRequestInfoInTheID(requestID).State);
         }
 
         [Fact]
@@ -139,11 +145,18 @@ namespace keymanagerV2win
             Assert.False(await connection.StartConfirmApprovalAsync(requestID, "wrong", status, message));
             Assert.NotEmpty(message.ToString());
 
+            // The account's device note until the request has its own.
+            Write("accounts", Account("ca.test:443", "dan", "pw", "application", "pending", noteValue: "SN-"));
+            Assert.True(await connection.StartConfirmApprovalAsync(requestID, "pw", status, message));
+            Assert.Equal("SN-", Json<UserInfo>(status).deviceNoteValue);
+            connection.Set_DeviceNote_to_Request("SN-77");
+
             foreach (var (decision, state) in new[] { ("approved", State.Approved), ("rejected", State.Rejected), ("pending", State.Requested) })
             {
-                Write("accounts", Account("ca.test:443", "dan", "pw", "application", decision));
+                Write("accounts", Account("ca.test:443", "dan", "pw", "application", decision, noteValue: "SN-"));
                 Assert.True(await connection.StartConfirmApprovalAsync(requestID, "pw", status, message));
                 Assert.Equal(state, Json<UserInfo>(status).state);
+                Assert.Equal("SN-77", Json<UserInfo>(status).deviceNoteValue);
                 Assert.Equal(state, RequestManager.Instance().GetRequestInfoInTheID(requestID).State);
             }
         }
@@ -157,13 +170,32 @@ namespace keymanagerV2win
             StringBuilder status = connection.GetStringLength(StringKey.logonInfo);
             Assert.True(await connection.StartConfirmApprovalAsync("drop:" + requestID, "pw", status, message));
             Assert.Equal(State.Requested, Json<UserInfo>(status).state);
+            Assert.False(await connection.StartWithDrawnAsync(requestID, "", message));
             Assert.True(await connection.StartWithDrawnAsync(requestID, "pw", message));
             Assert.Equal(State.Dropped, RequestManager.Instance().GetRequestInfoInTheID(requestID).State);
+            Assert.Equal(State.Requested, await ApplyAsync("ca.test", 443, "dan", "pw", false));
 
             Assert.True(connection.DeleteRequest(requestID, message));
             Assert.Equal(0, RequestManager.Instance().RequestCount());
             Assert.False(connection.DeleteRequest(requestID, message));
             Assert.NotEmpty(message.ToString());
+        }
+
+        [Fact]
+        public async Task RenewalWhileARequestIsPendingChangesNothing()
+        {
+            string requestID = await PendingRequestAsync();
+            string certificateID = new string('D', 40);
+            Write("certificates", Certificate(certificateID, "ca.test:443", "dan", "user", "0102", System.DateTime.Now.AddDays(10), 30));
+            Assert.Equal(State.Requested, (await LogonAsync("ca.test", 443, "dan", "pw", false)).state);
+
+            StringBuilder message = connection.GetStringLength(StringKey.errorMessage);
+            StringBuilder state = connection.GetStringLength(StringKey.state);
+            Assert.False(await connection.StartApplyConnectionAsync("ca.test", 443, "dan", "pw", false, "", "", "", certificateID, state, message));
+            Assert.Equal(State.Requested, state.ToString());
+            Assert.Contains("request " + requestID + " ", message.ToString());
+            Assert.False(CertificateManager.Instance().CertificateItems()[0].InRequestList);
+            Assert.Equal(1, RequestManager.Instance().RequestCount());
         }
 
         [Fact]
