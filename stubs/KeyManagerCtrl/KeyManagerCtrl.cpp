@@ -361,6 +361,14 @@ static std::string decided(const Record &account)
     return "requested";
 }
 
+// The ID of user's request in store at host that is still waiting for approval, or "".
+static std::string pendingRequest(const std::string &host, const std::string &user, const std::string &store)
+{
+    for (const Record &r : load("requests", R_FIELDS))
+        if (r[R_HOST] == host && r[R_USER] == user && r[R_TYPE] == store && r[R_STATE] == "requested") return r[R_ID];
+    return "";
+}
+
 static std::string userInfoJson(const Record &account, const std::string &state, const std::string &user, const std::string &store)
 {
     std::string host = account[A_HOST];
@@ -795,8 +803,7 @@ EXPORT int startUserPasswordConnection(const char *tc_pszHost, uint32_t tl_nPort
 
     const char *store = storeName(tl_fUseLocalMachineStore);
     std::string state = (*account)[A_DECISION] == "auto" ? "approved" : "ready";
-    for (const Record &r : load("requests", R_FIELDS))
-        if (r[R_HOST] == host && r[R_USER] == str(tc_pszUserID) && r[R_TYPE] == store && r[R_STATE] == "requested") state = "requested";
+    if (!pendingRequest(host, str(tc_pszUserID), store).empty()) state = "requested";
     put(tc_pszLogonInfo, "logonInfo", userInfoJson(*account, state, str(tc_pszUserID), store));
     return 1;
 }
@@ -811,12 +818,11 @@ EXPORT int startApplyConnection(const char *tc_pszHost, uint32_t tl_nPort, const
     if (!logon(accounts, account, host, str(tc_pszUserID), str(tc_pszPassword), tc_pszMessage)) return 0;
 
     // A request still waiting for approval is left as it is.
-    for (const Record &r : load("requests", R_FIELDS)) {
-        if (r[R_HOST] == host && r[R_USER] == str(tc_pszUserID) && r[R_TYPE] == storeName(tl_fUseLocalMachineStore) && r[R_STATE] == "requested") {
-            put(tc_pszState, "state", "requested");
-            put(tc_pszMessage, "errorMessage", "The request " + r[R_ID] + " is still waiting for approval.");
-            return 0;
-        }
+    std::string pending = pendingRequest(host, str(tc_pszUserID), storeName(tl_fUseLocalMachineStore));
+    if (!pending.empty()) {
+        put(tc_pszState, "state", "requested");
+        put(tc_pszMessage, "errorMessage", "The request " + pending + " is still waiting for approval.");
+        return 0;
     }
     std::string state = decided(*account);
     applyRequest(host, str(tc_pszUserID), storeName(tl_fUseLocalMachineStore), state, str(tc_pszMailAddress),
