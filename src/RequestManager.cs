@@ -70,7 +70,14 @@ namespace keymanagerV2win
 
 		public RequestInfo GetRequestInfo(string host, string userid, bool strage)
 		{
-			StringBuilder sb1 = new StringBuilder(1024);
+			// The call takes no length; the matched request is one of the list, so the longest
+			// of the list fits.
+			int length = 1024;
+			for (uint i = 0; i < getRequestInfoCount(); i++)
+			{
+				length = Math.Max(length, (int)getRequestInfoLength_byIndex(i));
+			}
+			StringBuilder sb1 = new StringBuilder(length);
 
 			getRequestInfo_matched(host, userid, strage, sb1);
 			RequestInfo request = JsonConvert.DeserializeObject<RequestInfo>(sb1.ToString());

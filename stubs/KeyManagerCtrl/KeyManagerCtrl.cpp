@@ -734,8 +734,8 @@ EXPORT void getRequestInfo_matched(const char *tc_pszHost, const char *tc_pszUse
             break;
         }
     }
-    // The client makes this buffer 1024 bytes long.
-    put(tc_pszRequestInfo, 1024, json);
+    // The client makes this buffer as long as the longest request of the list.
+    putJson(tc_pszRequestInfo, json);
 }
 
 // ---- the enrollment server ----

@@ -96,6 +96,12 @@ namespace keymanagerV2win
             Assert.Equal(detail.SerialNumberHex, certificate.SerialNumberHex);
             Assert.Equal(detail.SerialNumberHex, detail.SerialNumber.Replace(" ", ""));
             Assert.Equal(0, RequestManager.Instance().RequestCount());
+
+            // A request longer than 1024 characters is read whole.
+            string longUserID = new string('b', 1100);
+            Write("accounts", Account("ca.test:443", longUserID, "pw", "application", "auto"));
+            await ApplyAsync("ca.test", 443, longUserID, "pw", false);
+            Assert.Equal(longUserID, RequestManager.Instance().GetRequestInfo("ca.test", longUserID, false).UserID);
         }
 
         [Fact]
