@@ -387,7 +387,6 @@ namespace keymanagerV2win
                     changeBoldLabel(strageLocationLabelName);
                     break;
                 case "InputUserIDPage":
-                    Reset_inputDeviceNote();
                     if (_applyDoingProcessLabelName.Equals(invitationLabelName))
                     {
                         BackInvitatePage();
@@ -396,6 +395,9 @@ namespace keymanagerV2win
                     {
                         Display_manualItem();
                     }
+                    // Margins are recomputed after the rows are restored, since they read those
+                    // visibilities.
+                    Reset_inputDeviceNote();
                     changeBoldLabel(useridPasswordLabelName);
                     break;
                 case "InputMailPage":
@@ -460,9 +462,8 @@ namespace keymanagerV2win
                     changeBoldLabel(SelectCertificationTextBlockName);
                     break;
                 case InputPasswordPageName:
-                    Reset_inputDeviceNote();
                     // Leaving the re-apply invitation or device-note step restores the rows that
-                    // step hid.
+                    // step hid, and then the margins are recomputed from them.
                     if (_applyDoingProcessLabelName.Equals(ReInvitationTextBlockName))
                     {
                         BackInvitatePage();
@@ -471,6 +472,7 @@ namespace keymanagerV2win
                     {
                         Display_manualItem();
                     }
+                    Reset_inputDeviceNote();
                     changeBoldLabel(PasswordTextBlockName);
                     break;
                 case RequestListPageName:
