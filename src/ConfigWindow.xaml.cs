@@ -351,6 +351,15 @@ namespace keymanagerV2win
             e.Handled = flag;
         }
 
+        private void NotificationBeforeDayTextBox_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            // Space never reaches PreviewTextInput, so it is stopped at key-down.
+            if (e.Key == Key.Space)
+            {
+                e.Handled = true;
+            }
+        }
+
         private void NotificationBeforeDayTextBox_PreviewExecuted(object sender, ExecutedRoutedEventArgs e)
         {
             if (e.Command == ApplicationCommands.Paste)
@@ -358,10 +367,11 @@ namespace keymanagerV2win
                 IDataObject dataObject = Clipboard.GetDataObject();
                 if(dataObject != null && dataObject.GetDataPresent(DataFormats.Text))
                 {
-                    string clipboardData = Clipboard.GetText();
-                    // Handled = true cancels the paste. Clipboard text is let through only when it
-                    // parses as a non-negative int. A clipboard without text leaves the paste
-                    // alone.
+                    TextBox textBox = sender as TextBox;
+                    string clipboardData = textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, Clipboard.GetText());
+                    // Handled = true cancels the paste. It is let through only when the text as it
+                    // stands after the paste parses as a non-negative int. A clipboard without
+                    // text leaves the paste alone.
                     bool flag = !int.TryParse(clipboardData, out int result);
                     if (!flag) { flag = int.Parse(clipboardData) < 0; }
                     e.Handled = flag;

@@ -160,16 +160,25 @@ namespace keymanagerV2win
         private void NotificationBeforeDayTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             //半角数初期以外を無効にする
-            Regex regex = new Regex("[0-9]");
-            // Typed text is kept only if it contains a character 0-9.
+            Regex regex = new Regex("^[0-9]+$");
+            // Typed text is kept only if it is made of the characters 0-9 alone.
             e.Handled = !regex.IsMatch(e.Text);
 
+        }
+
+        private void NotificationBeforeDayTextBox_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            // Space never reaches PreviewTextInput, so it is stopped at key-down.
+            if (e.Key == Key.Space)
+            {
+                e.Handled = true;
+            }
         }
         //貼り付けで空、0 未満、文字列含むは入力禁止
         private void NotificationBeforeDayTextBox_PreviewExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            // Only the pasted text is checked, not the result of inserting it. "0" passes here and
-            // becomes "1", and anything over 120 becomes "120" in the text-changed handler.
+            // The text as it stands after the paste is checked. "0" passes here and becomes "1",
+            // and anything over 120 becomes "120" in the text-changed handler.
             // Non-text clipboard content is not blocked here.
             if (e.Command == ApplicationCommands.Paste)
             {
@@ -178,7 +187,8 @@ namespace keymanagerV2win
                 if (retrievedData != null && retrievedData.GetDataPresent(DataFormats.Text))
                 {
                     //貼り付けようとしているテキストを取得
-                    string text = Clipboard.GetText();
+                    TextBox textBox = sender as TextBox;
+                    string text = textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, Clipboard.GetText());
                     // 文字列であったら数値判断をスルー。
                     e.Handled = !int.TryParse(text, out _) || int.Parse(text) < 0;
                 }

@@ -3637,9 +3637,10 @@ namespace keymanagerV2win
                 IDataObject dataObject = Clipboard.GetDataObject();
                 if (dataObject != null && dataObject.GetDataPresent(DataFormats.Text))
                 {
-                    var pasteValue = Clipboard.GetText();
-                    // A paste goes through only if it parses as a non-negative int: "8080" passes,
-                    // while "-1" and "80a" are cancelled.
+                    TextBox textBox = sender as TextBox;
+                    var pasteValue = textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, Clipboard.GetText());
+                    // A paste goes through only if the text as it stands after it parses as a
+                    // non-negative int: "8080" passes, while "-1" and "80a" are cancelled.
                     bool isReject = !int.TryParse(pasteValue, out int value1);
                     if (!isReject)
                     {
