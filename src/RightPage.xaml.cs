@@ -225,6 +225,11 @@ namespace keymanagerV2win
             fadeInAnimation.To = 1;
             fadeInAnimation.Duration = TimeSpan.FromSeconds(0.6);
             story.Children.Add(fadeInAnimation);
+            // The page takes clicks again once the fade-in ends.
+            story.Completed += delegate (object s, EventArgs e)
+            {
+                _isProcessing = false;
+            };
             story.Begin();
         }
 
@@ -1407,8 +1412,17 @@ namespace keymanagerV2win
                 {
                     //HostからPortを含めたHost名を分解して設定する
                     string[] SplitHost = customConfig.Host.Split(':');
-                    _portNumber = SplitHost[SplitHost.Length - 1];
-                    _hostName = customConfig.Host.Remove((customConfig.Host.Length) - (_portNumber.Length + 1), (_portNumber.Length + 1));
+                    if (SplitHost.Length > 1)
+                    {
+                        _portNumber = SplitHost[SplitHost.Length - 1];
+                        _hostName = customConfig.Host.Remove((customConfig.Host.Length) - (_portNumber.Length + 1), (_portNumber.Length + 1));
+                    }
+                    else
+                    {
+                        // A host without a port part takes 443, as a renewal does.
+                        _hostName = customConfig.Host;
+                        _portNumber = "443";
+                    }
                 }
                 if (!string.IsNullOrEmpty(customConfig.HttpPort))
                 {
@@ -1891,13 +1905,14 @@ namespace keymanagerV2win
                                 _nextPageName = "ApplicationCompletePage";
                                 SetApplicationCompletePage(true);
                             }
+                            // Only a chosen destination is slid in; otherwise this page stays.
+                            startSlideAnimation(true);
                         }
                     }
                     else
                     {
                         ErrorMessageBoxShow(message.ToString());
                     }
-                    startSlideAnimation(true);
                 }
                 else if (userInfo.state.ToString().Equals("requested"))
                 {
@@ -2770,6 +2785,8 @@ namespace keymanagerV2win
                                     _nextPageName = "ApplicationCompletePage";
                                     SetApplicationCompletePage(true);
                                 }
+                                // Only a chosen destination is slid in; otherwise this page stays.
+                                startSlideAnimation(true);
                             }
                         }
                         else
@@ -2782,8 +2799,6 @@ namespace keymanagerV2win
                             }
                             ErrorMessageBoxShow(status.ToString());
                         }
-
-                        startSlideAnimation(true);
                     }
                     else if (userInfo.state.ToString().Equals("requested"))
                     {
