@@ -173,6 +173,9 @@ namespace keymanagerV2win
             // The native call writes the day count into this buffer, and only its first four bytes
             // are read, as an Int32.
             int nDays_CertWillExpire = Marshal.ReadInt32(pnDays_CertWillExpire);
+            Marshal.FreeHGlobal(pfDoNotify_CertIsExpired);
+            Marshal.FreeHGlobal(pfDoNotify_CertWillExpire);
+            Marshal.FreeHGlobal(pnDays_CertWillExpire);
             //Get an instance of the control
             System.Windows.Controls.TextBox textBoxWillExpireDay = this.FindName("NotificationBeforeDayTextBox") as System.Windows.Controls.TextBox;
             System.Windows.Controls.CheckBox checkBoxExpire = this.FindName("NotificationCheckBox") as System.Windows.Controls.CheckBox;

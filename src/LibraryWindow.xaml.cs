@@ -30,9 +30,11 @@ namespace keymanagerV2win
             // The name is the default namespace, folder and file name joined by dots. If it stops
             // matching, the stream is null and the StreamReader constructor throws.
             Stream stream = assembly.GetManifestResourceStream("keymanagerV2win.Resources.Acknowledgements.txt");
-            StreamReader sr = new StreamReader(stream, Encoding.UTF8);
-            string acktext = sr.ReadToEnd();
-            this.txtInfo.Text = acktext;
+            using (StreamReader sr = new StreamReader(stream, Encoding.UTF8))
+            {
+                string acktext = sr.ReadToEnd();
+                this.txtInfo.Text = acktext;
+            }
           
         }
 

@@ -125,7 +125,8 @@ namespace keymanagerV2win
                         //NS1.9修正 自身に渡されたオプションを./skmDirect.exeへ受け渡す。　2013/06/18
                         Trace.WriteLine("[UI] detect \"cl\" option, \"skmDirect.exe\" will start \n");
                         string s_ArgString = "";
-                        foreach (string arg in App.CommandLineArgs) s_ArgString = s_ArgString + " " + arg;
+                        // An argument with a space, such as a folder path, is quoted so it stays one.
+                        foreach (string arg in App.CommandLineArgs) s_ArgString = s_ArgString + " " + (arg.Contains(" ") ? "\"" + arg + "\"" : arg);
                         string s_Exe = Assembly.GetExecutingAssembly().Location.ToLower();
                         // Lowercasing first lets the replace match however the file name is cased.
                         // The helper is expected in the same folder as this executable.

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -51,6 +52,9 @@ namespace keymanagerV2win
 
     public partial class SKMMessageBox : Window
     {
+        [DllImport("gdi32.dll")]
+        public static extern bool DeleteObject(IntPtr hObject);
+
 #pragma warning disable 0549
 #pragma warning disable 0169,414
 
@@ -140,9 +144,14 @@ namespace keymanagerV2win
             }
             g.Dispose();
 
-            return Imaging.CreateBitmapSourceFromHBitmap(
-            b.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty,
+            // The bitmap source holds its own copy, so the GDI handle and the bitmap are released.
+            IntPtr hBitmap = b.GetHbitmap();
+            ImageSource source = Imaging.CreateBitmapSourceFromHBitmap(
+            hBitmap, IntPtr.Zero, Int32Rect.Empty,
             BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hBitmap);
+            b.Dispose();
+            return source;
         }
 
         /// <summary>
