@@ -97,8 +97,8 @@ namespace keymanagerV2win
             Assert.Equal(detail.SerialNumberHex, detail.SerialNumber.Replace(" ", ""));
             Assert.Equal(0, RequestManager.Instance().RequestCount());
 
-            // A request longer than 1024 characters is read whole.
-            string longUserID = new string('b', 1100);
+            // A request far longer than 1024 characters is read whole, not written past its buffer.
+            string longUserID = new string('b', 4000);
             Write("accounts", Account("ca.test:443", longUserID, "pw", "application", "auto"));
             await ApplyAsync("ca.test", 443, longUserID, "pw", false);
             Assert.Equal(longUserID, RequestManager.Instance().GetRequestInfo("ca.test", longUserID, false).UserID);
