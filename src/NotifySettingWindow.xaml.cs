@@ -186,7 +186,7 @@ namespace keymanagerV2win
                 //クリップボードのデータがテキスト形式なら
                 if (retrievedData != null && retrievedData.GetDataPresent(DataFormats.Text))
                 {
-                    //貼り付けようとしているテキストを取得
+                    //貼り付けた後のテキストを取得
                     TextBox textBox = sender as TextBox;
                     string text = textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, Clipboard.GetText());
                     // 文字列であったら数値判断をスルー。
