@@ -5,13 +5,13 @@ namespace keymanagerV2win
 {
 	public static class WindowManager
 	{
-		public static void ShowOrActivate<ConfigWindow>() where ConfigWindow : Window, new()
+		public static void ShowOrActivate<TWindow>() where TWindow : Window, new()
 		{
 			// Check if the window is already open
-			var window = Application.Current.Windows.OfType<ConfigWindow>().FirstOrDefault();
+			var window = Application.Current.Windows.OfType<TWindow>().FirstOrDefault();
 			if (window == null) // The window is not open
 			{
-				window = new ConfigWindow();
+				window = new TWindow();
 				window.Show();
 			}
 			else // The window is already open
