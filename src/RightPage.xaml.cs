@@ -404,22 +404,20 @@ namespace keymanagerV2win
         {
             _isProcessing = true;
             story = new Storyboard();
-            String backPage;
+            String targetPage;
 
             Grid slideInGrid;
-            // The names do not match their use. slideInPointStart and slideOutPointEnd move the
-            // outgoing page; slideInPointEnd and slideOutPointStart move the incoming one.
             // Forward: outgoing 0 → -660, incoming 660 → 0. Back: outgoing 0 → 660, incoming -660
             // → 0.
-            int slideInPointStart, slideOutPointEnd, slideInPointEnd, slideOutPointStart;
+            int slideOutPointStart, slideOutPointEnd, slideInPointStart, slideInPointEnd;
             if (isNext)
             {
-                backPage = _nextPageName;
+                targetPage = _nextPageName;
                 slideInGrid = FindName(_nextPageName) as Grid;
-                slideInPointStart = 0;
-                slideOutPointEnd = -rightWidth;
-                slideInPointEnd = rightWidth;
                 slideOutPointStart = 0;
+                slideOutPointEnd = -rightWidth;
+                slideInPointStart = rightWidth;
+                slideInPointEnd = 0;
                 // Until Completed fires, _displayPageName still names the outgoing page.
                 // ShowSlide_CompletedAsync then moves _nextPageName into it; the back direction
                 // uses HideSlide_Completed, which moves _backPageName in.
@@ -427,33 +425,32 @@ namespace keymanagerV2win
             }
             else
             {
-                backPage = _backPageName;
+                targetPage = _backPageName;
                 slideInGrid = FindName(_backPageName) as Grid;
-                slideInPointStart = 0;
-                slideOutPointEnd = rightWidth;
-                slideInPointEnd = -rightWidth;
                 slideOutPointStart = 0;
+                slideOutPointEnd = rightWidth;
+                slideInPointStart = -rightWidth;
+                slideInPointEnd = 0;
                 story.Completed += HideSlide_Completed;
             }
-            // backPage holds the destination page in both directions; it is logged and passed to
-            // listeners.
-            Logger.AddScreenTransitionLog(_displayPageName, backPage);
+            // The destination page is logged and passed to listeners.
+            Logger.AddScreenTransitionLog(_displayPageName, targetPage);
 
             //今表示されているページのスライドアウトアニメーションを生成
             Grid slideOutGrid = FindName(_displayPageName) as Grid;
-            ThicknessAnimation slideOutAnimation = createSlideAnimation(slideOutGrid, new Thickness(slideInPointStart, 0, 0, 0), new Thickness(slideOutPointEnd, 0, 0, 0), false);
+            ThicknessAnimation slideOutAnimation = createSlideAnimation(slideOutGrid, new Thickness(slideOutPointStart, 0, 0, 0), new Thickness(slideOutPointEnd, 0, 0, 0), false);
             DoubleAnimation slideOutFadeAnimation = createFadeAnimation(slideOutGrid, 0);
             story.Children.Add(slideOutAnimation);
             story.Children.Add(slideOutFadeAnimation);
 
             //遷移先のページのスライドインアニメーションを生成
-            ThicknessAnimation slideInAnimation = createSlideAnimation(slideInGrid, new Thickness(slideInPointEnd, 0, 0, 0), new Thickness(slideOutPointStart, 0, 0, 0), true);
+            ThicknessAnimation slideInAnimation = createSlideAnimation(slideInGrid, new Thickness(slideInPointStart, 0, 0, 0), new Thickness(slideInPointEnd, 0, 0, 0), true);
             DoubleAnimation slideInFadeAnimation = createFadeAnimation(slideInGrid, 1);
             story.Children.Add(slideInAnimation);
             story.Children.Add(slideInFadeAnimation);
 
             story.Begin();
-            passAnimationEvent(backPage, isNext);
+            passAnimationEvent(targetPage, isNext);
         }
 
         /// <summary>
