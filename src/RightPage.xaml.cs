@@ -55,8 +55,8 @@ namespace keymanagerV2win
         private const string HostNameTextBoxName = "InputHostNamePageHostNameTextBox";
         private const string HttpsPortNumberTextBoxName = "InputHostNamePagePortNumberTextBox";
         /// <summary>
-        /// Despite the name, this is the port field of DownloadCertificatePage. It is filtered by
-        /// the same port handlers as the HTTPS field.
+        /// The HTTP port field of DownloadCertificatePage. It is filtered by the same port handlers
+        /// as the HTTPS field.
         /// </summary>
         private const string HttpPortNumberTextBoxName = "DownloadCertificatePageTextBox";
         private const string UseridTextBoxName = "InputUserIDPageTextBox";
@@ -1359,7 +1359,7 @@ namespace keymanagerV2win
             InputHostNamePage.DataContext = customConfig;
             // Default for the download page's port field; it is overridden by HttpPort from the
             // configuration.
-            string HTTPSport = "80";
+            string httpPort = "80";
 
             if (_ReApplyingCertificateInfo != null)
             {
@@ -1423,7 +1423,7 @@ namespace keymanagerV2win
                 }
                 if (!string.IsNullOrEmpty(customConfig.HttpPort))
                 {
-                    HTTPSport = customConfig.HttpPort;
+                    httpPort = customConfig.HttpPort;
                 }
 
                 // A fresh application starts with no user ID and the user store.
@@ -1433,7 +1433,7 @@ namespace keymanagerV2win
 
             TextBox hostnameTb = this.FindName(HostNameTextBoxName) as TextBox;
             TextBox portNumberTb = this.FindName(HttpsPortNumberTextBoxName) as TextBox;
-            TextBox httpsportTb = this.FindName(HttpPortNumberTextBoxName) as TextBox;
+            TextBox httpPortTb = this.FindName(HttpPortNumberTextBoxName) as TextBox;
             TextBox useridTb = this.FindName(UseridTextBoxName) as TextBox;
             TextBox mailTb = this.FindName(MailTextBoxName) as TextBox;
             TextBox reasonTb = this.FindName(ReasonTextBoxName) as TextBox;
@@ -1441,7 +1441,7 @@ namespace keymanagerV2win
 
             hostnameTb.Text = _hostName;
             portNumberTb.Text = _portNumber;
-            httpsportTb.Text = HTTPSport;
+            httpPortTb.Text = httpPort;
             useridTb.Text = _userID;
             // Mail, reason and device note always start empty, including for a renewal.
             _mailAddress = "";
@@ -1681,9 +1681,9 @@ namespace keymanagerV2win
             message = connection.GetStringLength("errorMessage");
 
             TextBox tB2 = this.FindName(HttpPortNumberTextBoxName) as TextBox;
-            string httpsPort = tB2.Text;
+            string httpPort = tB2.Text;
             // The host comes from the host page; only the port is taken from this page.
-            bool isCertified = await connection.InstallCACertificationAsync(_hostName, uint.Parse(httpsPort), message);
+            bool isCertified = await connection.InstallCACertificationAsync(_hostName, uint.Parse(httpPort), message);
             IndicaterHide();
             _isProcessing = false;
             if (!isCertified)
@@ -3627,14 +3627,13 @@ namespace keymanagerV2win
         private void portNumberTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             Regex regex = new Regex("[0-9]");
-            // isAccept is true when the typed text has no digit, and setting Handled then drops
-            // that text. So true means rejected: "a" is dropped and "7" reaches the box.
-            bool isAccept = !regex.IsMatch(e.Text);
-            if (isAccept)
+            // Typed text with no digit is dropped: "a" is dropped and "7" reaches the box.
+            bool isReject = !regex.IsMatch(e.Text);
+            if (isReject)
             {
                 _isConversionCompletion = false;
             }
-            e.Handled = isAccept;
+            e.Handled = isReject;
         }
 
         /// <summary>
