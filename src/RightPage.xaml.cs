@@ -2735,20 +2735,16 @@ namespace keymanagerV2win
                 // ID page.
                 IndicaterShow(true);
                 Connection connection = new Connection();
-                // In this branch the names are swapped: status is sized as errorMessage and
-                // message as logonInfo. Both calls below pass message where the user ID page
-                // passes status, so message receives the logon JSON and later the state text, and
-                // status receives any error text.
-                status = connection.GetStringLength("errorMessage");
-                message = connection.GetStringLength("logonInfo");
+                message = connection.GetStringLength("errorMessage");
+                status = connection.GetStringLength("logonInfo");
                 string certId = null;
                 if (_ReApplyingCertificateInfo != null)
                 {
                     certId = _ReApplyingCertificateInfo.ID;
                 }
 
-                bool isCertified = await connection.StartUserPasswordConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _strageLocation, message, status);
-                UserInfo userInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<UserInfo>(message.ToString());
+                bool isCertified = await connection.StartUserPasswordConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _strageLocation, status, message);
+                UserInfo userInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<UserInfo>(status.ToString());
 
                 if (isCertified)
                 {
@@ -2766,11 +2762,11 @@ namespace keymanagerV2win
                     if (userInfo.state.ToString().Equals("approved"))
                     {
                         // The certificate ID marks this apply as a renewal of that certificate.
-                        bool success = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _strageLocation, "", "", _deviceNoteValue, certId, message, status);
+                        bool success = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _strageLocation, "", "", _deviceNoteValue, certId, status, message);
                         IndicaterHide();
                         if (success)
                         {
-                            if (message.ToString().Equals("approved"))
+                            if (status.ToString().Equals("approved"))
                             {
                                 if (_isDeviceNote)
                                 {
@@ -2790,21 +2786,20 @@ namespace keymanagerV2win
                         {
                             // A failed apply that still leaves the state "requested" ends the
                             // notification flow for the back button.
-                            if (message.ToString().Equals("requested"))
+                            if (status.ToString().Equals("requested"))
                             {
                                 _isExpiredReApplyCompletion = true;
                             }
-                            ErrorMessageBoxShow(status.ToString());
+                            ErrorMessageBoxShow(message.ToString());
                         }
                     }
                     else if (userInfo.state.ToString().Equals("requested"))
                     {
                         //状態取得のため申請メッセージを送る
-                        bool success = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _strageLocation, "", "", _deviceNoteValue, certId, message, status);
+                        bool success = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _strageLocation, "", "", _deviceNoteValue, certId, status, message);
                         IndicaterHide();
-                        // status holds error text in this branch, so the pending views are shown
-                        // only when the apply call wrote something into it.
-                        if (status.ToString().Length > 0)
+                        // The pending views are shown only when the apply call wrote a message.
+                        if (message.ToString().Length > 0)
                         {
                             RefreshApplyInfo();
                             RequestManager requestManager = RequestManager.Instance();
@@ -2830,7 +2825,7 @@ namespace keymanagerV2win
                         if (userInfo.serviceMode.ToString().Equals("invitation"))
                         {
                             _nextPageName = "InvitationPage";
-                            SetInvitationPage(message.ToString());
+                            SetInvitationPage(status.ToString());
                         }
                         else
                         {
@@ -2844,7 +2839,7 @@ namespace keymanagerV2win
                 else
                 {
                     IndicaterHide();
-                    ErrorMessageBoxShow(status.ToString());
+                    ErrorMessageBoxShow(message.ToString());
                     ClearPasswordBox();
                 }
             }
