@@ -77,7 +77,7 @@ namespace keymanagerV2win
         /// 戻り　値： 適送な処理の場合：デコードされた値
         ///            エラーの場合： "" を返却する
         /// </summary>
-        public string EncodeParameters(string tsz)
+        public string DecodeParameters(string tsz)
         {
             // Example: "?BLOB&code=abc" splits into "", "BLOB" and "code=abc". The code value is
             // the decryption key and must be present; the segment with no '=' is the encrypted
@@ -164,7 +164,7 @@ namespace keymanagerV2win
             // Only the decrypted parameters and code are read; plain host= or user= entries in the
             // query are ignored. When nothing decrypts, the split yields one empty item and all
             // fields keep their Init values.
-            string[] pam = EncodeParameters(tQuery).Split(new char[] { '?', '&' });                // & もしくは ? で各値を分け配列に読み込む
+            string[] pam = DecodeParameters(tQuery).Split(new char[] { '?', '&' });                // & もしくは ? で各値を分け配列に読み込む
             foreach (string item in pam)
             {
                 string[] pams = item.Split(new char[] { '=' });                                     // = で名前と値に分ける
