@@ -100,14 +100,14 @@ namespace keymanagerV2win
             return Task.Run(() => installCACertificate(host, httpPort, message));
         }
 
-        public Task<bool> StartUserPasswordConnectionAsync(string host, uint port, string userID, string password, bool strage, StringBuilder logonInfo, StringBuilder message)
+        public Task<bool> StartUserPasswordConnectionAsync(string host, uint port, string userID, string password, bool useLocalMachineStore, StringBuilder logonInfo, StringBuilder message)
         {
-            return Task.Run(() => startUserPasswordConnection(host, port, userID, password, strage, logonInfo, message));
+            return Task.Run(() => startUserPasswordConnection(host, port, userID, password, useLocalMachineStore, logonInfo, message));
         }
 
-        public Task<bool> StartApplyConnectionAsync(string host, uint port, string userID, string password, bool strage, string mailAddress, string reason, string deviceNote, string certificateID, StringBuilder state, StringBuilder message)
+        public Task<bool> StartApplyConnectionAsync(string host, uint port, string userID, string password, bool useLocalMachineStore, string mailAddress, string reason, string deviceNote, string certificateID, StringBuilder state, StringBuilder message)
         {
-            return Task.Run(() => startApplyConnection(host, port, userID, password, strage, mailAddress, reason, deviceNote, certificateID, state, message));
+            return Task.Run(() => startApplyConnection(host, port, userID, password, useLocalMachineStore, mailAddress, reason, deviceNote, certificateID, state, message));
         }
 
         public void Set_DeviceNote_to_Request(string deviceNote)

@@ -68,7 +68,7 @@ namespace keymanagerV2win
 			return request;
 		}
 
-		public RequestInfo GetRequestInfo(string host, string userid, bool strage)
+		public RequestInfo GetRequestInfo(string host, string userid, bool useLocalMachineStore)
 		{
 			// The call takes no length; the matched request is one of the list, so the longest
 			// of the list fits.
@@ -79,7 +79,7 @@ namespace keymanagerV2win
 			}
 			StringBuilder sb1 = new StringBuilder(length);
 
-			getRequestInfo_matched(host, userid, strage, sb1);
+			getRequestInfo_matched(host, userid, useLocalMachineStore, sb1);
 			RequestInfo request = JsonConvert.DeserializeObject<RequestInfo>(sb1.ToString());
 			request.Type = request.Type.Equals("user") ? Resources.commonUser : Resources.commonComputer;
 

@@ -79,7 +79,7 @@ namespace keymanagerV2win
         /// true means the computer store and false the user store, as set by the two storage
         /// buttons and shown by SetConfirmPage.
         /// </summary>
-        private bool _strageLocation;
+        private bool _useLocalMachineStore;
         private bool _isInputPassword;
         /// <summary>
         /// Set while a transition, server call or overlay is active. Every button handler returns
@@ -594,7 +594,7 @@ namespace keymanagerV2win
                         if (_ApplyingRequestInfo == null)
                         {
                             RequestManager requestManager = RequestManager.Instance();
-                            _ApplyingRequestInfo = requestManager.GetRequestInfo(_hostName, _userID, _strageLocation);
+                            _ApplyingRequestInfo = requestManager.GetRequestInfo(_hostName, _userID, _useLocalMachineStore);
                         }
 
                         //利用開始手続き
@@ -1377,7 +1377,7 @@ namespace keymanagerV2win
                 _userID = _ReApplyingCertificateInfo.UserID;
                 // The stored type is compared with the localized display text for computer, so
                 // true means the computer store.
-                _strageLocation = _ReApplyingCertificateInfo.Type.Equals(Rsc.commonComputer);
+                _useLocalMachineStore = _ReApplyingCertificateInfo.Type.Equals(Rsc.commonComputer);
             }
             else if (_ApplyingRequestInfo != null)
             {
@@ -1386,12 +1386,12 @@ namespace keymanagerV2win
                 _portNumber = Hostinfo[1];
 
                 _userID = _ApplyingRequestInfo.UserID;
-                _strageLocation = _ApplyingRequestInfo.Type.Equals(Rsc.commonComputer);
+                _useLocalMachineStore = _ApplyingRequestInfo.Type.Equals(Rsc.commonComputer);
 
                 CustomConfig customConfig2 = LoadCustomConfig();
                 // The storage page's data is set to the request's store: "yes" for that store and
                 // "no" for the other.
-                if (_strageLocation)
+                if (_useLocalMachineStore)
                 {
                     customConfig2.IsUsingComputerStrage = "yes";
                     customConfig2.IsUsingUserStrage = "no";
@@ -1428,7 +1428,7 @@ namespace keymanagerV2win
 
                 // A fresh application starts with no user ID and the user store.
                 _userID = "";
-                _strageLocation = false;
+                _useLocalMachineStore = false;
             }
 
             TextBox hostnameTb = this.FindName(HostNameTextBoxName) as TextBox;
@@ -1713,7 +1713,7 @@ namespace keymanagerV2win
             Logger.AddButtonClickLog(_displayPageName, label.Content as string);
 
             _nextPageName = "InputUserIDPage";
-            _strageLocation = false;
+            _useLocalMachineStore = false;
             SetInputUserIDPasswordPage();
             startSlideAnimation(true);
         }
@@ -1735,7 +1735,7 @@ namespace keymanagerV2win
             Logger.AddButtonClickLog(_displayPageName, label.Content as string);
 
             _nextPageName = "InputUserIDPage";
-            _strageLocation = true;
+            _useLocalMachineStore = true;
             SetInputUserIDPasswordPage();
             startSlideAnimation(true);
         }
@@ -1853,7 +1853,7 @@ namespace keymanagerV2win
                     Password = Password + "\t" + Mode + "\t" + InvitationCode;
                 }
             }
-            bool isConnected = await connection.StartUserPasswordConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, Password, _strageLocation, status, message);
+            bool isConnected = await connection.StartUserPasswordConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, Password, _useLocalMachineStore, status, message);
             // status now holds the logon JSON; it is parsed before isConnected is checked.
             UserInfo userInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<UserInfo>(status.ToString());
 
@@ -1884,7 +1884,7 @@ namespace keymanagerV2win
                         thumbprint = mC_launched_if.GetThumbprint();
                     }
 
-                    bool success = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _strageLocation, "", "", _deviceNoteValue, thumbprint, status, message);
+                    bool success = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _useLocalMachineStore, "", "", _deviceNoteValue, thumbprint, status, message);
                     IndicaterHide();
                     if (success)
                     {
@@ -1914,7 +1914,7 @@ namespace keymanagerV2win
                 else if (userInfo.state.ToString().Equals("requested"))
                 {
                     //状態取得のため申請メッセージを送る
-                    await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _strageLocation, "", "", _deviceNoteValue, null, status, message);
+                    await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _useLocalMachineStore, "", "", _deviceNoteValue, null, status, message);
                     IndicaterHide();
                     RequestManager requestManager = RequestManager.Instance();
                     int requestCount = requestManager.RequestCount();
@@ -2291,7 +2291,7 @@ namespace keymanagerV2win
             info.Host = _hostName;
             info.Port = _portNumber;
             info.UserID = _userID;
-            if (_strageLocation)
+            if (_useLocalMachineStore)
             {
                 info.StrageLocation = Rsc.commonComputer;
             }
@@ -2358,7 +2358,7 @@ namespace keymanagerV2win
                 certificationid = _ReApplyingCertificateInfo.ID;
             }
 
-            bool isApplyReceipt = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _strageLocation, _mailAddress, _applyReason, _deviceNoteValue, certificationid, state, message);
+            bool isApplyReceipt = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _useLocalMachineStore, _mailAddress, _applyReason, _deviceNoteValue, certificationid, state, message);
             IndicaterHide();
             if (!isApplyReceipt)
             {
@@ -2743,7 +2743,7 @@ namespace keymanagerV2win
                     certId = _ReApplyingCertificateInfo.ID;
                 }
 
-                bool isCertified = await connection.StartUserPasswordConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _strageLocation, status, message);
+                bool isCertified = await connection.StartUserPasswordConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _useLocalMachineStore, status, message);
                 UserInfo userInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<UserInfo>(status.ToString());
 
                 if (isCertified)
@@ -2762,7 +2762,7 @@ namespace keymanagerV2win
                     if (userInfo.state.ToString().Equals("approved"))
                     {
                         // The certificate ID marks this apply as a renewal of that certificate.
-                        bool success = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _strageLocation, "", "", _deviceNoteValue, certId, status, message);
+                        bool success = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _useLocalMachineStore, "", "", _deviceNoteValue, certId, status, message);
                         IndicaterHide();
                         if (success)
                         {
@@ -2796,7 +2796,7 @@ namespace keymanagerV2win
                     else if (userInfo.state.ToString().Equals("requested"))
                     {
                         //状態取得のため申請メッセージを送る
-                        bool success = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _strageLocation, "", "", _deviceNoteValue, certId, status, message);
+                        bool success = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _useLocalMachineStore, "", "", _deviceNoteValue, certId, status, message);
                         IndicaterHide();
                         // The pending views are shown only when the apply call wrote a message.
                         if (message.ToString().Length > 0)

@@ -116,22 +116,22 @@ namespace keymanagerV2win
         /// <summary>
         /// Logs on as OnInputUserIDPageNextButton does; the logon JSON is left in LogonInfo.
         /// </summary>
-        protected async Task<UserInfo> LogonAsync(string host, uint port, string userID, string password, bool strage)
+        protected async Task<UserInfo> LogonAsync(string host, uint port, string userID, string password, bool useLocalMachineStore)
         {
             StringBuilder message = connection.GetStringLength(StringKey.errorMessage);
             LogonInfo = connection.GetStringLength(StringKey.logonInfo);
-            Assert.True(await connection.StartUserPasswordConnectionAsync(host, port, userID, password, strage, LogonInfo, message), message.ToString());
+            Assert.True(await connection.StartUserPasswordConnectionAsync(host, port, userID, password, useLocalMachineStore, LogonInfo, message), message.ToString());
             return Json<UserInfo>(LogonInfo);
         }
 
         /// <summary>
         /// Applies as OnConfirmNextPageButton does and returns the state text.
         /// </summary>
-        protected async Task<string> ApplyAsync(string host, uint port, string userID, string password, bool strage, string certificateID = null)
+        protected async Task<string> ApplyAsync(string host, uint port, string userID, string password, bool useLocalMachineStore, string certificateID = null)
         {
             StringBuilder message = connection.GetStringLength(StringKey.errorMessage);
             StringBuilder state = connection.GetStringLength(StringKey.state);
-            Assert.True(await connection.StartApplyConnectionAsync(host, port, userID, password, strage, "user@mail.test", "reason", "", certificateID, state, message), message.ToString());
+            Assert.True(await connection.StartApplyConnectionAsync(host, port, userID, password, useLocalMachineStore, "user@mail.test", "reason", "", certificateID, state, message), message.ToString());
             return state.ToString();
         }
     }
