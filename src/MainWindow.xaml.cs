@@ -166,11 +166,11 @@ namespace keymanagerV2win
             //KMを実行できる環境かチェック KMSEC.dllの導入漏れがあった場合に不正動
             Connection drive = new Connection();
             StringBuilder csError = drive.GetStringLength("errorMessage");
-            Logger.DebugLog("isRunnableEnvironment", 0);
+            Logger.DebugLog("isRunnableEnvironment", (int)DebugStatus.START);
             // This runs for every normal start. On false, the message written into csError is
             // shown and the process exits before init.
             bool b_KMSecReychk = MainWindow.isRunnableEnvironment(csError);
-            Logger.DebugLog("isRunnableEnvironment", 1);
+            Logger.DebugLog("isRunnableEnvironment", (int)DebugStatus.FINISH);
             if (false == b_KMSecReychk) //はじかれてしまったら処理しない
             {
                 MessageBox.Show(csError.ToString(), keymanagerV2win.Properties.Resources.error, MessageBoxButton.OK, MessageBoxImage.Error);
@@ -178,9 +178,9 @@ namespace keymanagerV2win
             }
 
 
-            Logger.DebugLog("init", 0);
+            Logger.DebugLog("init", (int)DebugStatus.START);
             init(param);
-            Logger.DebugLog("init", 1);
+            Logger.DebugLog("init", (int)DebugStatus.FINISH);
 
             // LeftEvents and RightEvents are the panes named in the XAML and exist only after
             // InitializeComponent, so the wiring must come after it. Each handler carries its data

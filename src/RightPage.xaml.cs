@@ -1152,9 +1152,9 @@ namespace keymanagerV2win
                     if (mC_launched_if.IsExist_Error())
                     {
                         string message = mC_launched_if.GetError();
-                        Logger.addLog(2, message);
+                        Logger.addLog((uint)SKMLogLevels.Error, message);
                         message = Rsc.URLschemeIsNotAvailable;
-                        Logger.addLog(2, message);
+                        Logger.addLog((uint)SKMLogLevels.Error, message);
                         MsgBox.Show(message.ToString(), Rsc.error, MessageBoxButton.OK, MessageBoxImage.Hand);
                         Application.Current.MainWindow.Close();
                         return;
