@@ -151,9 +151,8 @@ namespace keymanagerV2win
             {
                 uri = new Uri(szArgv);                          // : ・URIスキーマとホストの判別（接続先、登録方法の判別目的）
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
-                _ = e;
                 return false;
             }
 
@@ -225,8 +224,7 @@ namespace keymanagerV2win
                 {
                     if (item.SerialNumberHex == tu)
                     {
-                        CertificateInfo wrk = item;
-                        blist.Add(wrk);
+                        blist.Add(item);
                     }
                 }
                 if (0 != blist.Count)
@@ -235,8 +233,7 @@ namespace keymanagerV2win
                     // the link host wins; if none does, the thumbprint stays empty.
                     if (1 == blist.Count)
                     {
-                        CertificateInfo wrk = blist[0];
-                        m_strThumbprint = wrk.ID;
+                        m_strThumbprint = blist[0].ID;
                     }
                     else if (2 <= blist.Count)
                     {

@@ -155,7 +155,7 @@ namespace keymanagerV2win
 			DateTime nowTime = DateTime.Now;
 			DateTime expiredTime = DateTime.Parse(certificateInfo.Expired);
 			DateTime expiredDate = new DateTime(expiredTime.Year, expiredTime.Month, expiredTime.Day, expiredTime.Hour, expiredTime.Minute, expiredTime.Second);
-			uint requestCertInDaysCount = (uint)certificateInfo.DaysBeforeExpired;
+			uint requestCertInDaysCount = certificateInfo.DaysBeforeExpired;
 			if ((requestCertInDaysCount <= 120) && (requestCertInDaysCount > 0))
 			{
 				if (nowTime.CompareTo(expiredDate.AddDays(-1 * requestCertInDaysCount)) == 1)

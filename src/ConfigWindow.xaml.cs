@@ -156,11 +156,9 @@ namespace keymanagerV2win
         private void SetNotificationSettingPage(CustomConfig customConfig)
         {
             //Retrieve the settings for certificate expiry notification in the key
-            IntPtr pfDoNotify_CertIsExpired = default(IntPtr);
             // These buffers receive the native output. The two flags are read as single bytes.
-            pfDoNotify_CertIsExpired = Marshal.AllocHGlobal(1);
-            IntPtr pfDoNotify_CertWillExpire = default(IntPtr);
-            pfDoNotify_CertWillExpire = Marshal.AllocHGlobal(1);
+            IntPtr pfDoNotify_CertIsExpired = Marshal.AllocHGlobal(1);
+            IntPtr pfDoNotify_CertWillExpire = Marshal.AllocHGlobal(1);
             IntPtr pnDays_CertWillExpire = Marshal.AllocHGlobal(1024);
             getSettingNotifyDefaultValue(pfDoNotify_CertIsExpired, pfDoNotify_CertWillExpire, pnDays_CertWillExpire);
             //UnmanagedType.Int32 is converted into the int type
@@ -168,8 +166,8 @@ namespace keymanagerV2win
             byte fDoNotify_CertWillExpire_Byte = Marshal.ReadByte(pfDoNotify_CertWillExpire);
             // Only a byte of exactly 1 counts as true. Any other value, including other non-zero
             // bytes, reads as false.
-            bool fDoNotify_CertIsExpired = fDoNotify_CertIsExpired_Byte == ((byte)1);
-            bool fDoNotify_CertWillExpire = fDoNotify_CertWillExpire_Byte == ((byte)1);
+            bool fDoNotify_CertIsExpired = fDoNotify_CertIsExpired_Byte == 1;
+            bool fDoNotify_CertWillExpire = fDoNotify_CertWillExpire_Byte == 1;
             // The native call writes the day count into this buffer, and only its first four bytes
             // are read, as an Int32.
             int nDays_CertWillExpire = Marshal.ReadInt32(pnDays_CertWillExpire);

@@ -87,7 +87,7 @@ namespace keymanagerV2win
 
                         // 0xFFFFFFFF attaches to the parent process's console. When there is no
                         // such console, nothing is printed, but the process still exits.
-                        if (AttachConsole((uint)0xFFFFFFFF))
+                        if (AttachConsole(0xFFFFFFFF))
                         {
                             Console.WriteLine(ss);
                             FreeConsole();

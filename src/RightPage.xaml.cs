@@ -632,8 +632,7 @@ namespace keymanagerV2win
                             }
                             else
                             {
-                                List<RequestInfo> requestInfos = new List<RequestInfo>();
-                                requestInfos = requestManager.RequestItems();
+                                List<RequestInfo> requestInfos = requestManager.RequestItems();
                                 _ApplyingRequestInfo = requestInfos[requestCount - 1];
                                 passCertificateEvent(_ApplyingRequestInfo, false);
                                 SetApprovalConfirmationPage();
@@ -838,14 +837,11 @@ namespace keymanagerV2win
             if ("" == tc_apid_computer.ToString())
             {
                 var Message = Rsc.appStartupAPIDLoadErrorMessage;
-                MsgBox.Show(Message.ToString(), Rsc.error, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MsgBox.Show(Message, Rsc.error, MessageBoxButton.OK, MessageBoxImage.Hand);
                 Logger.addLog(0, Message);
                 Environment.Exit(0);
                 return;
             }
-            info.ToString();
-            tc_apid_computer.ToString();
-
             var legacy_tc_apid_user = connection.GetStringLength("apidUser");
             var legacy_tc_apid_computer = connection.GetStringLength("apidComputer");
             getLegacyAPID(legacy_tc_apid_user, legacy_tc_apid_computer);
@@ -857,8 +853,8 @@ namespace keymanagerV2win
             aPID.ComputerAPID = tc_apid_computer.ToString();
             aPID.legacyUserAPID = legacy_tc_apid_user.ToString();
             aPID.legacyComputerAPID = legacy_tc_apid_computer.ToString();
-            aPID.titleLegacyUserAPID = (Rsc.commonUser + "(Legacy)").ToString();
-            aPID.titleLegacyComputerAPID = (Rsc.commonComputer + "(Legacy)").ToString();
+            aPID.titleLegacyUserAPID = Rsc.commonUser + "(Legacy)";
+            aPID.titleLegacyComputerAPID = Rsc.commonComputer + "(Legacy)";
             aPID.IsVisibilityCopy = customConfig.IsVisibilityCopyButton;
             aPID.IsVisibilityMail = customConfig.IsVisibilityMailButton;
             aPID.IsUsingUserStrage = customConfig.IsUsingUserStrage;
@@ -1155,7 +1151,7 @@ namespace keymanagerV2win
                         Logger.addLog((uint)SKMLogLevels.Error, message);
                         message = Rsc.URLschemeIsNotAvailable;
                         Logger.addLog((uint)SKMLogLevels.Error, message);
-                        MsgBox.Show(message.ToString(), Rsc.error, MessageBoxButton.OK, MessageBoxImage.Hand);
+                        MsgBox.Show(message, Rsc.error, MessageBoxButton.OK, MessageBoxImage.Hand);
                         Application.Current.MainWindow.Close();
                         return;
                     }
@@ -1862,7 +1858,7 @@ namespace keymanagerV2win
                 _deviceNoteTitle = "";
                 _deviceNoteValue = "";
                 // A non-empty title from the server means a device note is asked for.
-                _isDeviceNote = userInfo.deviceNoteTitle.ToString().Length > 0;
+                _isDeviceNote = userInfo.deviceNoteTitle.Length > 0;
                 if (_isDeviceNote)
                 {
                     _deviceNoteTitle = userInfo.deviceNoteTitle;
@@ -1872,7 +1868,7 @@ namespace keymanagerV2win
 
                 // approved: apply at once, as an auto-approval. requested: show the pending
                 // request. Any other state: the next step depends on serviceMode.
-                if (userInfo.state.ToString().Equals("approved"))
+                if (userInfo.state.Equals("approved"))
                 {
                     string thumbprint = "";
 
@@ -1911,7 +1907,7 @@ namespace keymanagerV2win
                         ErrorMessageBoxShow(message.ToString());
                     }
                 }
-                else if (userInfo.state.ToString().Equals("requested"))
+                else if (userInfo.state.Equals("requested"))
                 {
                     //状態取得のため申請メッセージを送る
                     await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _useLocalMachineStore, "", "", _deviceNoteValue, null, status, message);
@@ -1937,7 +1933,7 @@ namespace keymanagerV2win
                 else
                 {
                     IndicaterHide();
-                    if (userInfo.serviceMode.ToString().Equals("invitation"))
+                    if (userInfo.serviceMode.Equals("invitation"))
                     {
                         _nextPageName = "InvitationPage";
                         // The whole logon JSON is kept for the invitation step.
@@ -2446,7 +2442,7 @@ namespace keymanagerV2win
 
                 _deviceNoteTitle = "";
                 _deviceNoteValue = "";
-                _isDeviceNote = userInfo.deviceNoteTitle.ToString().Length > 0;
+                _isDeviceNote = userInfo.deviceNoteTitle.Length > 0;
                 if (_isDeviceNote)
                 {
                     _deviceNoteTitle = userInfo.deviceNoteTitle;
@@ -2571,7 +2567,7 @@ namespace keymanagerV2win
             // In invitation mode the withdrawal is confirmed with the password already held, sent
             // as "drop:" plus the request ID (ID "42" gives "drop:42"), and the password page is
             // not shown. In application mode the password page asks for the password first.
-            if (serverinfo.serviceMode.ToString().Equals("invitation"))
+            if (serverinfo.serviceMode.Equals("invitation"))
             {
                 //取り下げ確認
                 StringBuilder status;
@@ -2593,7 +2589,7 @@ namespace keymanagerV2win
                 }
                 return;
             }
-            else if (serverinfo.serviceMode.ToString().Equals("application"))
+            else if (serverinfo.serviceMode.Equals("application"))
             {
                 _nextPageName = "InputPasswordPage";
                 SetInputPasswordPage();
@@ -2751,7 +2747,7 @@ namespace keymanagerV2win
 
                     _deviceNoteTitle = "";
                     _deviceNoteValue = "";
-                    _isDeviceNote = userInfo.deviceNoteTitle.ToString().Length > 0;
+                    _isDeviceNote = userInfo.deviceNoteTitle.Length > 0;
                     if (_isDeviceNote)
                     {
                         _deviceNoteTitle = userInfo.deviceNoteTitle;
@@ -2759,7 +2755,7 @@ namespace keymanagerV2win
                     }
                     passSetDeviceNoteTitleEvent();
 
-                    if (userInfo.state.ToString().Equals("approved"))
+                    if (userInfo.state.Equals("approved"))
                     {
                         // The certificate ID marks this apply as a renewal of that certificate.
                         bool success = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _useLocalMachineStore, "", "", _deviceNoteValue, certId, status, message);
@@ -2793,7 +2789,7 @@ namespace keymanagerV2win
                             ErrorMessageBoxShow(message.ToString());
                         }
                     }
-                    else if (userInfo.state.ToString().Equals("requested"))
+                    else if (userInfo.state.Equals("requested"))
                     {
                         //状態取得のため申請メッセージを送る
                         bool success = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _useLocalMachineStore, "", "", _deviceNoteValue, certId, status, message);
@@ -2822,7 +2818,7 @@ namespace keymanagerV2win
                     else
                     {
                         IndicaterHide();
-                        if (userInfo.serviceMode.ToString().Equals("invitation"))
+                        if (userInfo.serviceMode.Equals("invitation"))
                         {
                             _nextPageName = "InvitationPage";
                             SetInvitationPage(status.ToString());
@@ -2866,7 +2862,7 @@ namespace keymanagerV2win
                 {
                     _deviceNoteTitle = "";
                     _deviceNoteValue = "";
-                    _isDeviceNote = userInfo.deviceNoteTitle.ToString().Length > 0;
+                    _isDeviceNote = userInfo.deviceNoteTitle.Length > 0;
                     if (_isDeviceNote)
                     {
                         _deviceNoteTitle = userInfo.deviceNoteTitle;
@@ -2876,7 +2872,7 @@ namespace keymanagerV2win
 
                     // An invitation-mode request that is being checked goes on to the invitation
                     // code.
-                    if (userInfo.serviceMode.ToString().Equals("invitation") && _isConfirmationApply)
+                    if (userInfo.serviceMode.Equals("invitation") && _isConfirmationApply)
                     {
                         _nextPageName = "InvitationPage";
                         SetInvitationPage(status.ToString());
@@ -3023,7 +3019,7 @@ namespace keymanagerV2win
                 RefreshApplyInfo();
             }
 
-            List<CertificateInfo> certificateItems = CertificateManager.Instance().CertificateItems(); ;
+            List<CertificateInfo> certificateItems = CertificateManager.Instance().CertificateItems();
             List<CertificateInfo> certificateDisplayItems = new List<CertificateInfo>();
             foreach (CertificateInfo cert in certificateItems)
             {
@@ -3168,7 +3164,7 @@ namespace keymanagerV2win
         /// </summary>
         private void SetRequestListPage()
         {
-            List<RequestInfo> requestItems = RequestManager.Instance().RequestItems(); ;
+            List<RequestInfo> requestItems = RequestManager.Instance().RequestItems();
             foreach (RequestInfo requestInfo in requestItems)
             {
                 // LastUpdate is rewritten in place to the display form.
@@ -3568,7 +3564,7 @@ namespace keymanagerV2win
                 {
                     textBox.Text = "65535";
                 }
-                var result = textBox.Text ?? null;
+                var result = textBox.Text;
                 if (result != null)
                 {
                     // Only the HTTPS field updates _portNumber. The download page's field is read
@@ -3692,9 +3688,7 @@ namespace keymanagerV2win
                 return;
             }
 
-            bool returnValue;
-            returnValue = !int.TryParse(e.TextComposition.CompositionText, out int value);
-            e.Handled = returnValue;
+            e.Handled = !int.TryParse(e.TextComposition.CompositionText, out int value);
         }
 
         private void OnPortNumberKeyDown(object sender, KeyEventArgs e)

@@ -11,18 +11,14 @@ namespace myEncrypter
 
 		public static string decodePassword(string strEncoded, string strInvitation)
 		{
-			string aes_key_str = str_AES_Key_256;
-
-			string str_iv_string = strInvitation;
-
 			string strPassword = "";
 
 			try
 			{
-				strPassword = Decrypt(strEncoded, str_iv_string, aes_key_str);
+				strPassword = Decrypt(strEncoded, strInvitation, str_AES_Key_256);
 				strPassword = strPassword.TrimEnd();
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
 
 			}
