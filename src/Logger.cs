@@ -1,6 +1,5 @@
 using keymanagerV2win.Properties;
 using System;
-using System.Windows;
 using System.Runtime.InteropServices;
 
 namespace keymanagerV2win

@@ -10,11 +10,6 @@ using Xunit;
 // Every test points the stand-in at its own folder through one process-wide variable.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-namespace System.Windows
-{
-    // Logger.cs names this WPF namespace without using anything of it.
-}
-
 namespace keymanagerV2win
 {
     /// <summary>
