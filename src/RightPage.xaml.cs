@@ -1314,7 +1314,7 @@ namespace keymanagerV2win
                 info.LastUpdate = ConvertShowDateString(info.LastUpdate);
                 // Rejected, dropped and failed requests open the withdrawn page. Every other state
                 // opens the approval confirmation page.
-                if (_ApplyingRequestInfo.State.Equals("rejected") || _ApplyingRequestInfo.State.Equals("dropped") || _ApplyingRequestInfo.State.Equals("failure"))
+                if (_ApplyingRequestInfo.State.Equals(State.Rejected) || _ApplyingRequestInfo.State.Equals(State.Dropped) || _ApplyingRequestInfo.State.Equals(State.Failure))
                 {
                     WithdrawnAlradyPage.DataContext = info;
                     _nextPageName = "WithdrawnAlradyPage";
@@ -1868,7 +1868,7 @@ namespace keymanagerV2win
 
                 // approved: apply at once, as an auto-approval. requested: show the pending
                 // request. Any other state: the next step depends on serviceMode.
-                if (userInfo.state.Equals("approved"))
+                if (userInfo.state.Equals(State.Approved))
                 {
                     string thumbprint = "";
 
@@ -1886,7 +1886,7 @@ namespace keymanagerV2win
                     {
                         // On success the apply call writes the resulting state into status; only
                         // "approved" picks a destination here.
-                        if (status.ToString().Equals("approved"))
+                        if (status.ToString().Equals(State.Approved))
                         {
                             if (_isDeviceNote)
                             {
@@ -1907,7 +1907,7 @@ namespace keymanagerV2win
                         ErrorMessageBoxShow(message.ToString());
                     }
                 }
-                else if (userInfo.state.Equals("requested"))
+                else if (userInfo.state.Equals(State.Requested))
                 {
                     //状態取得のため申請メッセージを送る
                     await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _useLocalMachineStore, "", "", _deviceNoteValue, null, status, message);
@@ -1933,7 +1933,7 @@ namespace keymanagerV2win
                 else
                 {
                     IndicaterHide();
-                    if (userInfo.serviceMode.Equals("invitation"))
+                    if (userInfo.serviceMode.Equals(epsapInfoValue.invitation))
                     {
                         _nextPageName = "InvitationPage";
                         // The whole logon JSON is kept for the invitation step.
@@ -2567,7 +2567,7 @@ namespace keymanagerV2win
             // In invitation mode the withdrawal is confirmed with the password already held, sent
             // as "drop:" plus the request ID (ID "42" gives "drop:42"), and the password page is
             // not shown. In application mode the password page asks for the password first.
-            if (serverinfo.serviceMode.Equals("invitation"))
+            if (serverinfo.serviceMode.Equals(epsapInfoValue.invitation))
             {
                 //取り下げ確認
                 StringBuilder status;
@@ -2589,7 +2589,7 @@ namespace keymanagerV2win
                 }
                 return;
             }
-            else if (serverinfo.serviceMode.Equals("application"))
+            else if (serverinfo.serviceMode.Equals(epsapInfoValue.application))
             {
                 _nextPageName = "InputPasswordPage";
                 SetInputPasswordPage();
@@ -2755,14 +2755,14 @@ namespace keymanagerV2win
                     }
                     passSetDeviceNoteTitleEvent();
 
-                    if (userInfo.state.Equals("approved"))
+                    if (userInfo.state.Equals(State.Approved))
                     {
                         // The certificate ID marks this apply as a renewal of that certificate.
                         bool success = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _useLocalMachineStore, "", "", _deviceNoteValue, certId, status, message);
                         IndicaterHide();
                         if (success)
                         {
-                            if (status.ToString().Equals("approved"))
+                            if (status.ToString().Equals(State.Approved))
                             {
                                 if (_isDeviceNote)
                                 {
@@ -2782,14 +2782,14 @@ namespace keymanagerV2win
                         {
                             // A failed apply that still leaves the state "requested" ends the
                             // notification flow for the back button.
-                            if (status.ToString().Equals("requested"))
+                            if (status.ToString().Equals(State.Requested))
                             {
                                 _isExpiredReApplyCompletion = true;
                             }
                             ErrorMessageBoxShow(message.ToString());
                         }
                     }
-                    else if (userInfo.state.Equals("requested"))
+                    else if (userInfo.state.Equals(State.Requested))
                     {
                         //状態取得のため申請メッセージを送る
                         bool success = await connection.StartApplyConnectionAsync(_hostName, uint.Parse(_portNumber), _userID, _password, _useLocalMachineStore, "", "", _deviceNoteValue, certId, status, message);
@@ -2818,7 +2818,7 @@ namespace keymanagerV2win
                     else
                     {
                         IndicaterHide();
-                        if (userInfo.serviceMode.Equals("invitation"))
+                        if (userInfo.serviceMode.Equals(epsapInfoValue.invitation))
                         {
                             _nextPageName = "InvitationPage";
                             SetInvitationPage(status.ToString());
@@ -2872,7 +2872,7 @@ namespace keymanagerV2win
 
                     // An invitation-mode request that is being checked goes on to the invitation
                     // code.
-                    if (userInfo.serviceMode.Equals("invitation") && _isConfirmationApply)
+                    if (userInfo.serviceMode.Equals(epsapInfoValue.invitation) && _isConfirmationApply)
                     {
                         _nextPageName = "InvitationPage";
                         SetInvitationPage(status.ToString());
@@ -2903,12 +2903,12 @@ namespace keymanagerV2win
         {
             // approved opens the approval result. rejected or failure shows the rejection notice
             // on the list or the withdrawn page. Any other state is shown as still pending.
-            if (status.Equals("approved"))
+            if (status.Equals(State.Approved))
             {
                 _nextPageName = "ApprovalCompletePage";
                 startSlideAnimation(true);
             }
-            else if (status.Equals("rejected") || status.Equals("failure"))
+            else if (status.Equals(State.Rejected) || status.Equals(State.Failure))
             {
                 RequestManager requestManager = RequestManager.Instance();
                 int requestCount = requestManager.RequestCount();
@@ -3198,7 +3198,7 @@ namespace keymanagerV2win
 
                 o = VisualTreeHelper.GetParent(o) as FrameworkElement;
             }
-            if (_ApplyingRequestInfo.State.Equals("rejected") || _ApplyingRequestInfo.State.Equals("dropped") || _ApplyingRequestInfo.State.Equals("failure"))
+            if (_ApplyingRequestInfo.State.Equals(State.Rejected) || _ApplyingRequestInfo.State.Equals(State.Dropped) || _ApplyingRequestInfo.State.Equals(State.Failure))
             {
                 _nextPageName = "WithdrawnAlradyPage";
                 SetWithdrawalAlreadyPage();

@@ -13,10 +13,7 @@ namespace keymanagerV2win
         public const String Approved = "approved";
         public const String Dropped = "dropped";
         public const String Rejected = "rejected";
-        /// <summary>
-        /// The member name differs from its text; the stored status text is "failure".
-        /// </summary>
-        public const String Falure = "failure";
+        public const String Failure = "failure";
 
         public const String invitation = "invitation";
     }
