@@ -213,7 +213,7 @@ namespace keymanagerV2win
         private void SetProductInfoPage()
         {
             Connection connection = new Connection();
-            StringBuilder ver = connection.GetStringLength("version");
+            StringBuilder ver = connection.GetStringLength(StringKey.version);
             bool verCheck = getVersion(ver);
             if (verCheck)
             {
@@ -330,7 +330,7 @@ namespace keymanagerV2win
         private MacAddressInfo GetMacAddress()
         {
             Connection connection = new Connection();
-            StringBuilder returnString = connection.GetStringLength("macAddress");
+            StringBuilder returnString = connection.GetStringLength(StringKey.macAddress);
             getMacAddress(returnString);
             // The native side writes JSON into the buffer sized by Connection for "macAddress". It
             // is shown as a one-item list.

@@ -109,9 +109,9 @@ namespace keymanagerV2win
                     if (s.ToLower().Equals("/cl"))
                     {
                         Connection connection = new Connection();
-                        connection.GetStringLength("apidComputer");
-                        var apidUser = connection.GetStringLength("apidUser");
-                        var apidComputer = connection.GetStringLength("apidComputer");
+                        connection.GetStringLength(StringKey.apidComputer);
+                        var apidUser = connection.GetStringLength(StringKey.apidUser);
+                        var apidComputer = connection.GetStringLength(StringKey.apidComputer);
                         getAPID(apidUser, apidComputer);
                         // Only the computer value is checked. When it is empty, the error is
                         // logged and the process exits with 0.
@@ -165,7 +165,7 @@ namespace keymanagerV2win
 
             //KMを実行できる環境かチェック KMSEC.dllの導入漏れがあった場合に不正動
             Connection drive = new Connection();
-            StringBuilder csError = drive.GetStringLength("errorMessage");
+            StringBuilder csError = drive.GetStringLength(StringKey.errorMessage);
             Logger.DebugLog("isRunnableEnvironment", (int)DebugStatus.START);
             // This runs for every normal start. On false, the message written into csError is
             // shown and the process exits before init.

@@ -587,7 +587,7 @@ namespace keymanagerV2win
                         IndicaterShow(false);
                         Connection connection = new Connection();
                         StringBuilder sbMsg;
-                        sbMsg = connection.GetStringLength("errorMessage");
+                        sbMsg = connection.GetStringLength(StringKey.errorMessage);
 
                         // Without a selected request, the request is looked up by host, user ID
                         // and store.
@@ -828,9 +828,9 @@ namespace keymanagerV2win
             StringBuilder info;
             // Each buffer is sized by GetStringLength for its key before the native call writes
             // into it.
-            errMsg = connection.GetStringLength("apidComputer");
-            info = connection.GetStringLength("apidUser");
-            StringBuilder tc_apid_computer = connection.GetStringLength("apidComputer");
+            errMsg = connection.GetStringLength(StringKey.apidComputer);
+            info = connection.GetStringLength(StringKey.apidUser);
+            StringBuilder tc_apid_computer = connection.GetStringLength(StringKey.apidComputer);
             getAPID(info, tc_apid_computer);
             // Only the computer APID is checked. An empty one is logged, reported, and ends the
             // process; the user and legacy values are shown as returned, even when empty.
@@ -842,8 +842,8 @@ namespace keymanagerV2win
                 Environment.Exit(0);
                 return;
             }
-            var legacy_tc_apid_user = connection.GetStringLength("apidUser");
-            var legacy_tc_apid_computer = connection.GetStringLength("apidComputer");
+            var legacy_tc_apid_user = connection.GetStringLength(StringKey.apidUser);
+            var legacy_tc_apid_computer = connection.GetStringLength(StringKey.apidComputer);
             getLegacyAPID(legacy_tc_apid_user, legacy_tc_apid_computer);
 
             CustomConfig customConfig = LoadCustomConfig();
@@ -1528,7 +1528,7 @@ namespace keymanagerV2win
             IndicaterShow(true);
             Connection connection = new Connection();
             StringBuilder sbConnectResult;
-            sbConnectResult = connection.GetStringLength("errorMessage");
+            sbConnectResult = connection.GetStringLength(StringKey.errorMessage);
             await connection.StartHostConnectionAndVerifyAsync(
                 _hostName,
                 uint.Parse(_portNumber),
@@ -1565,7 +1565,7 @@ namespace keymanagerV2win
             _isProcessing = true;
             IndicaterShow(true);
             StringBuilder installCACertificateResultJSON;
-            installCACertificateResultJSON = connection.GetStringLength("errorMessage");
+            installCACertificateResultJSON = connection.GetStringLength(StringKey.errorMessage);
             bool isSucceeded_installCACertificate = await connection.VerifyAndInstallCACertificationAsync(
                 _hostName,
                 uint.Parse(_portNumber),
@@ -1674,7 +1674,7 @@ namespace keymanagerV2win
             IndicaterShow(true);
             Connection connection = new Connection();
             StringBuilder message;
-            message = connection.GetStringLength("errorMessage");
+            message = connection.GetStringLength(StringKey.errorMessage);
 
             TextBox tB2 = this.FindName(HttpPortNumberTextBoxName) as TextBox;
             string httpPort = tB2.Text;
@@ -1832,8 +1832,8 @@ namespace keymanagerV2win
             Connection connection = new Connection();
             StringBuilder message;
             StringBuilder status;
-            message = connection.GetStringLength("errorMessage");
-            status = connection.GetStringLength("logonInfo");
+            message = connection.GetStringLength(StringKey.errorMessage);
+            status = connection.GetStringLength(StringKey.logonInfo);
 
             var Password = _password;
             if (mC_launched_if.IsURLscheme())
@@ -2344,8 +2344,8 @@ namespace keymanagerV2win
             Connection connection = new Connection();
             StringBuilder message;
             StringBuilder state;
-            message = connection.GetStringLength("errorMessage");
-            state = connection.GetStringLength("state");
+            message = connection.GetStringLength(StringKey.errorMessage);
+            state = connection.GetStringLength(StringKey.state);
             string certificationid = null;
 
             // A certificate ID is sent only for a renewal; a new application sends null.
@@ -2431,8 +2431,8 @@ namespace keymanagerV2win
             Connection connection = new Connection();
             StringBuilder message;
             StringBuilder status;
-            message = connection.GetStringLength("errorMessage");
-            status = connection.GetStringLength("logonInfo");
+            message = connection.GetStringLength(StringKey.errorMessage);
+            status = connection.GetStringLength(StringKey.logonInfo);
             // The saved logon JSON goes back to the server together with the code.
             bool isConnected = await connection.StartAcceptInvitation(_logonInfo, textBox.Text, status, message);
             IndicaterHide();
@@ -2548,8 +2548,8 @@ namespace keymanagerV2win
 
             StringBuilder infomation;
             StringBuilder errorMessage;
-            infomation = connection.GetStringLength("logonInfo");
-            errorMessage = connection.GetStringLength("errorMessage");
+            infomation = connection.GetStringLength(StringKey.logonInfo);
+            errorMessage = connection.GetStringLength(StringKey.errorMessage);
 
             // エンドポイント情報取得
             bool isCertified = await connection.StartGetEPSapInfoAsync(host, uint.Parse(port), infomation, errorMessage);
@@ -2571,7 +2571,7 @@ namespace keymanagerV2win
             {
                 //取り下げ確認
                 StringBuilder status;
-                status = connection.GetStringLength("logonInfo");
+                status = connection.GetStringLength(StringKey.logonInfo);
                 string certificationid = "";
 
                 certificationid = certificationid + "drop:";
@@ -2634,7 +2634,7 @@ namespace keymanagerV2win
             {
                 Connection connection = new Connection();
                 StringBuilder message;
-                message = connection.GetStringLength("errorMessage");
+                message = connection.GetStringLength(StringKey.errorMessage);
                 // The top page is rebuilt and shown whether or not the delete succeeded; a failure
                 // is reported first.
                 if (!connection.DeleteRequest(_ApplyingRequestInfo.Requestid, message))
@@ -2703,8 +2703,8 @@ namespace keymanagerV2win
             {
                 IndicaterShow(true);
                 Connection connection = new Connection();
-                message = connection.GetStringLength("errorMessage");
-                status = connection.GetStringLength("logonInfo");
+                message = connection.GetStringLength(StringKey.errorMessage);
+                status = connection.GetStringLength(StringKey.logonInfo);
                 string certificationid = "";
 
                 certificationid = certificationid + "drop:";
@@ -2731,8 +2731,8 @@ namespace keymanagerV2win
                 // ID page.
                 IndicaterShow(true);
                 Connection connection = new Connection();
-                message = connection.GetStringLength("errorMessage");
-                status = connection.GetStringLength("logonInfo");
+                message = connection.GetStringLength(StringKey.errorMessage);
+                status = connection.GetStringLength(StringKey.logonInfo);
                 string certId = null;
                 if (_ReApplyingCertificateInfo != null)
                 {
@@ -2845,8 +2845,8 @@ namespace keymanagerV2win
                 // sent as is; for a withdrawal it is prefixed with "drop:".
                 IndicaterShow(true);
                 Connection connection = new Connection();
-                message = connection.GetStringLength("errorMessage");
-                status = connection.GetStringLength("logonInfo");
+                message = connection.GetStringLength(StringKey.errorMessage);
+                status = connection.GetStringLength(StringKey.logonInfo);
                 string certificationid = "";
                 if (!_isConfirmationApply)
                 {
@@ -2972,7 +2972,7 @@ namespace keymanagerV2win
                 // Transparent overlay: input is blocked without greying the page.
                 IndicaterShow(false);
                 StringBuilder message;
-                message = connection.GetStringLength("errorMessage");
+                message = connection.GetStringLength(StringKey.errorMessage);
                 // Withdrawn with the password already held from the earlier step.
                 bool isApplicationWithdrawn = await connection.StartWithDrawnAsync(_ApplyingRequestInfo.Requestid, _password, message);
                 IndicaterHide();
