@@ -516,7 +516,7 @@ namespace keymanagerV2win
             bool isDelete = false;
 
             SKMMessageBox messageBox = new SKMMessageBox();
-            var result = messageBox.show(keymanagerV2win.Properties.Resources.confirm, keymanagerV2win.Properties.Resources.deleteConfirm, "warning", "YesNo", this);
+            var result = messageBox.show(keymanagerV2win.Properties.Resources.confirm, keymanagerV2win.Properties.Resources.deleteConfirm, SKMMessageBoxOption.Warning, SKMMEssageBoxButtonType.YesNo, this);
             // Deletion goes ahead only when the message box returns OK.
             if (result == MessageBoxResult.OK)
             {
@@ -682,7 +682,7 @@ namespace keymanagerV2win
 
             // Title and message are empty because the content was already placed into
             // MessageTextBlock above.
-            var result = messageBox.show("", "", "info", "CancelOK", Window.GetWindow(this));
+            var result = messageBox.show("", "", SKMMessageBoxOption.Info, SKMMEssageBoxButtonType.CancelOK, Window.GetWindow(this));
             if (result == MessageBoxResult.OK)
             {
                 // The report is written only when the user confirms with OK.

@@ -1556,7 +1556,7 @@ namespace keymanagerV2win
                 string warningTitle = Rsc.caution;
                 // %host_name% in the resource text is replaced by the entered host.
                 string warningMessage = Rsc.HTTPSwarning.Replace("%host_name%", _hostName);
-                MessageBoxResult warningResult = SelectMessageBoxShow(warningMessage, warningTitle, "EndContinue");
+                MessageBoxResult warningResult = SelectMessageBoxShow(warningMessage, warningTitle, SKMMEssageBoxButtonType.EndContinue);
                 if (MessageBoxResult.OK != warningResult)
                 {
                     return;
@@ -2629,7 +2629,7 @@ namespace keymanagerV2win
             TextBlock tB1 = button.Content as TextBlock;
             Logger.AddButtonClickLog(_displayPageName, tB1.Text);
 
-            MessageBoxResult deleteReturn = SelectMessageBoxShow(Rsc.deleteSelectApplication, Rsc.deleteOfApplication, "Delete");
+            MessageBoxResult deleteReturn = SelectMessageBoxShow(Rsc.deleteSelectApplication, Rsc.deleteOfApplication, SKMMEssageBoxButtonType.Delete);
             if (deleteReturn == MessageBoxResult.OK)
             {
                 Connection connection = new Connection();
@@ -2965,7 +2965,7 @@ namespace keymanagerV2win
             // The destination slides in invisible before the confirmation box, then fades in once
             // the outcome is known.
             NoneObjectPageSlideAnimation();
-            MessageBoxResult messageBoxResult = SelectMessageBoxShow(Rsc.withdrawSelectedApplication, Rsc.applicationWithdrawn, "Withdrown");
+            MessageBoxResult messageBoxResult = SelectMessageBoxShow(Rsc.withdrawSelectedApplication, Rsc.applicationWithdrawn, SKMMEssageBoxButtonType.Withdrown);
             if (messageBoxResult == MessageBoxResult.OK)
             {
                 Connection connection = new Connection();
@@ -3792,19 +3792,19 @@ namespace keymanagerV2win
         {
             SKMMessageBox messageBox = new SKMMessageBox();
             // The type and button-set names are passed to SKMMessageBox unchanged.
-            messageBox.show(Rsc.error, errorMessage, "error", "OK", Window.GetWindow(this));
+            messageBox.show(Rsc.error, errorMessage, SKMMessageBoxOption.Error, SKMMEssageBoxButtonType.OK, Window.GetWindow(this));
         }
 
         private MessageBoxResult SelectMessageBoxShow(string message, string title, string type)
         {
             SKMMessageBox messageBox = new SKMMessageBox();
-            return messageBox.show(title, message, "warning", type, Window.GetWindow(this));
+            return messageBox.show(title, message, SKMMessageBoxOption.Warning, type, Window.GetWindow(this));
         }
 
         private void InfoMessageBoxShow(string message, string title)
         {
             SKMMessageBox messageBox = new SKMMessageBox();
-            messageBox.show(title, message, "info", "OK", Window.GetWindow(this));
+            messageBox.show(title, message, SKMMessageBoxOption.Info, SKMMEssageBoxButtonType.OK, Window.GetWindow(this));
         }
 
         /// <summary>
